@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Media.Imaging;
 using System.IO;
+using BelriTia;
 
 /// <summary>
 /// Format codes kept in FrameData.videoFormat. Every converter below expects the uncompressed input

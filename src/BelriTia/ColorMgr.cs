@@ -1,6 +1,6 @@
 namespace BelriTia {
   using System.Windows.Forms;
-  using MessageBoxExLib;
+  using Utils.MessageBoxExLib;
 
   public static class ColorMgr {
     /// <summary>

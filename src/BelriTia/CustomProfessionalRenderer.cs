@@ -120,7 +120,7 @@ internal class CustomProfessionalRenderer : ToolStripProfessionalRenderer
           int i;
           int[] values = new int [3];
           for (i = 1; i < 4; i++) {
-            if (!Util.ParseInt(split[i], out values[i-1])) {
+            if (!Util.ParseInt(split[i], ref values[i-1])) {
               break;
             }
           }

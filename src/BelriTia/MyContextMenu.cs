@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using MessageBoxExLib;
+using Utils.MessageBoxExLib;
 
 /*
  * Context menu support for showing a hierarchical list of item names

@@ -4,4 +4,11 @@ namespace DravoRa {
 /// Color System Changed
 /// </summary>
 	public delegate void ColorChangedEventHandler(object sender, ColorChangedEventArgs e);
+
+	/// <summary>
+	/// The argument of ColorChangedEventHandler.
+	/// </summary>
+	public class ColorChangedEventArgs : System.EventArgs
+	{
+	}
 }

@@ -46,8 +46,8 @@ namespace ImageMagickServer
             {
                 using (MagickImage image = new MagickImage(fnIn))
                 {
-                    // Called with no arguments, so the image's own gamma setting is used.
-                    image.Gamma();
+                    // Corrected with the image's own gamma setting.
+                    image.GammaCorrect(image.Gamma);
                     image.SetAttribute("colorspace", "sRGB");
                     image.Write(fnOut);
                 }
