@@ -2106,7 +2106,9 @@ public class FrameConvert
             System.Drawing.Imaging.BitmapData data = m_bitmap.LockBits(new Rectangle(0, 0, m_bitmap.Width, m_bitmap.Height),
                 System.Drawing.Imaging.ImageLockMode.ReadWrite, m_bitmap.PixelFormat);
             IntPtr scanAddr = data.Scan0;
-            System.Runtime.InteropServices.Marshal.Copy(bufBGR, 0, scanAddr, frameData.X * frameData.Y * 3);
+            // GDI rows are padded to a multiple of 4 bytes, so each row is copied to its stride.
+            for (int i = 0; i < frameData.Y; i++)
+                System.Runtime.InteropServices.Marshal.Copy(bufBGR, i * 3 * frameData.X, scanAddr + i * data.Stride, 3 * frameData.X);
             m_bitmap.UnlockBits(data);
 
             // Save the image:
