@@ -2231,7 +2231,7 @@ public class FrameConvert
             // lock entire bitmap
             System.Drawing.Imaging.BitmapData data = bmp.LockBits(
                 new Rectangle(0, 0, bmp.Width, bmp.Height), 
-                System.Drawing.Imaging.ImageLockMode.WriteOnly, bmp.PixelFormat);
+                System.Drawing.Imaging.ImageLockMode.ReadOnly, bmp.PixelFormat);
             // The bitmap is read as 3 bytes per pixel, so a 24bpp bitmap is expected.
             int LineSize = 3 * bmp.Width;
             int srcSize = bmp.Width * bmp.Height*3;

@@ -142,6 +142,7 @@ public class ComboFieldEntry : Form
     ShowIcon = false;
     ShowInTaskbar = false;
     Text = "TextFieldEntry";
+    Shown += new EventHandler(ComboFieldEntry_Shown);
     ResumeLayout(false);
     PerformLayout();
   }

@@ -55,6 +55,10 @@ namespace BelriTia
 
             TextBox.KeyDown += new System.Windows.Forms.KeyEventHandler(TextBox_KeyDown);
             Util.SetTabStops(TextBox.Handle, 3 * 4);
+            // With KeyPreview the form sees each key before the text box, so PreviewKey can act on it.
+            KeyDown += new System.Windows.Forms.KeyEventHandler((s, e) => PreviewKey(s, ref e));
+            UpdateCmdEditMenu();
+            TextBox.ContextMenuStrip = m_cmdEditStrip;
 
             // Works on a copy, so the caller's object stays unchanged while the dialog is open.
             m_fileNamePlus = new FileNamePlus(fileNamePlus);

@@ -67,6 +67,17 @@ namespace BelriTia.Tests
             return All(parent).OfType<T>().First(c => c.Text == text);
         }
 
+        /// <summary>
+        /// Raises the control's KeyDown as a key press would; returns whether it was handled.
+        /// </summary>
+        public static bool KeyDown(Control control, Keys keys)
+        {
+            var e = new KeyEventArgs(keys);
+            typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(control, new object[] { e });
+            return e.Handled;
+        }
+
         public static void Click(Form form, string buttonText)
         {
             Find<Button>(form, buttonText).PerformClick();
