@@ -3135,12 +3135,10 @@ public class FrameConvert
     public static int LCM(int x, int y)
     {
         int min = Math.Min(x, y);
-        int max = (x == min) ? y : x;
         for (int i = 2; i <= min; i++)
             if (x % i == 0 && y % i == 0)
             {
-                min = min / i;
-                return LCM(min, max);
+                return i * LCM(x / i, y / i);
             }
         return (x * y);
     }
