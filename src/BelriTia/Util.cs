@@ -1020,13 +1020,12 @@ namespace BelriTia
         /// <returns></returns>
         public static T	Min<T>( T[] vals, int startInx, int endInx ) where T : IComparable
         {
-            // An empty array throws here.
-            T	min = vals[0];
-            
             if ( startInx < 0 )
                 startInx = 0;
             if ( endInx >= vals.Length-1)
                 endInx = vals.Length-1;
+            // An empty array throws here.
+            T	min = vals[startInx];
 
             for ( int iVal = startInx; iVal <= endInx; iVal++ )
                 if ( min.CompareTo( vals[iVal] ) > 0 )
@@ -1055,12 +1054,11 @@ namespace BelriTia
         /// <returns></returns>
         public static T	Max<T>( T[] vals, int startInx, int endInx ) where T : IComparable
         {
-            T	max = vals[0];
-            
             if ( startInx < 0 )
                 startInx = 0;
             if ( endInx >= vals.Length-1)
                 endInx = vals.Length-1;
+            T	max = vals[startInx];
 
             for ( int iVal = startInx; iVal <= endInx; iVal++ )
                 if ( max.CompareTo( vals[iVal] ) < 0 )
