@@ -401,7 +401,7 @@ namespace BelriTia
             {
                 if ((len > (fileOffset + maxLen)))
                 {
-                    len = maxLen;
+                    len = fileOffset + maxLen;
                 }
             }
             len -= fileOffset;
@@ -655,11 +655,12 @@ namespace BelriTia
             {
                 sr = new StreamReader(FileName);
                 System.Text.StringBuilder sb = new System.Text.StringBuilder();
+                int count;
                 for (char[] buf = new char[32 * 1024]; 
-                    sr.ReadBlock(buf, 0, buf.Length) > 0; 
+                    (count = sr.ReadBlock(buf, 0, buf.Length)) > 0; 
                     buf = new char[buf.Length])
                 {
-                    sb.Append(buf);
+                    sb.Append(buf, 0, count);
                 }
                 sb = sb.Replace("\r\n", "\n");
                 sb.Append(" \n "); //  Add an extra newline in case last line is missing termination (needed for Xilinx files)

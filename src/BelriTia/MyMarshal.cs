@@ -818,6 +818,8 @@ namespace BelriTia
             if (prependTypeInfo)
             {
                 int j = reader.ReadByte();
+                // A null slot, such as a nested object[] element, takes its type from the tag.
+                if (i == TYPE_UNKNOWN) i = j;
                 // When the stored tag differs, only a few numeric widenings and narrowings are
                 // accepted, each routed to a case below by reusing an array code as a marker; any
                 // other mismatch returns ERR_ARGTYPE_MISMATCH.
