@@ -98,12 +98,14 @@ namespace BelriTia
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            // Return is consumed and replaced by Tab, which moves focus to the next control.
+            // Return is consumed and replaced by Tab, which moves focus to the next control. KeyDown
+            // handlers still see every key.
             if (e.KeyCode == Keys.Return)
             {
                 e.Handled = true;
                 SendKeys.Send("{TAB}");
             }
+            base.OnKeyDown(e);
         }
 
         protected override void OnTextChanged(EventArgs e)

@@ -23,6 +23,88 @@ namespace BelriTia.Tests
             Assert.Equal(2, dlg.m_value);
         }
 
+        [Fact]
+        public void ComboFieldEntryCancelKeepsTheIndexPassedIn()
+        {
+            var dlg = new ComboFieldEntry("Pick", "Caption", "Field", new object[] { "a", "b" }, 1);
+            Ui.Answer(() => dlg.ShowDialog(), f => Ui.Click(f, "Cancel"));
+            Assert.False(dlg.m_changed);
+            Assert.Equal(1, dlg.m_value);
+        }
+
+        static MyTextBox Field(Form f)
+        {
+            return Ui.All(f).OfType<MyTextBox>().Single();
+        }
+
+        [Fact]
+        public void TextFieldEntryRejectsABadIntegerAndStaysOpen()
+        {
+            var dlg = new TextFieldEntry("Count", "Enter a count", "Count", TextFieldEntry.TYPE_INTEGER, 5);
+            string error = null;
+            bool openAfterError = false;
+            Ui.Answer(() => dlg.ShowDialog(), f =>
+            {
+                Assert.Equal("5", Field(f).Text);
+                Field(f).Text = "abc";
+                Ui.Answer(() => Ui.Click(f, "OK"), box => { error = Ui.Texts(box); Ui.Click(box, "OK"); });
+                openAfterError = f.Visible;
+                Field(f).Text = "42";
+                Ui.KeyDown(Field(f), Keys.Return);
+            });
+            Assert.Contains("Can't parse integer value", error);
+            Assert.True(openAfterError);
+            Assert.True(dlg.m_changed);
+            Assert.Equal(42, dlg.m_value);
+        }
+
+        [Fact]
+        public void TextFieldEntryTakesStringsAndMultilineTextAndEscapeCancels()
+        {
+            var single = new TextFieldEntry("Name", "Enter a name", "Name", TextFieldEntry.TYPE_STRING, "old");
+            Ui.Answer(() => single.ShowDialog(), f => { Field(f).Text = "new"; Ui.KeyDown(Field(f), Keys.Return); Ui.Click(f, "OK"); });
+            Assert.Equal("new", single.m_value);
+
+            var multi = new TextFieldEntry("Notes", "Enter notes", "Notes", TextFieldEntry.TYPE_MULTILINE_STRING, "a");
+            bool multiline = false;
+            Ui.Answer(() => multi.ShowDialog(), f => { multiline = Field(f).Multiline; Field(f).Text = "a\r\nb"; Ui.Click(f, "OK"); });
+            Assert.True(multiline);
+            Assert.Equal("a\r\nb", multi.m_value);
+
+            var escaped = new TextFieldEntry("Count", "Enter a count", "Count", TextFieldEntry.TYPE_INTEGER, 5, true);
+            Ui.Answer(() => escaped.ShowDialog(), f => { Field(f).Text = "6"; Ui.KeyDown(Field(f), Keys.Escape); });
+            Assert.False(escaped.m_changed);
+            Assert.Equal(5, escaped.m_value);
+        }
+
+        [Fact]
+        public void DataDisplayDlgShowsDataAsTextAndSavesIt()
+        {
+            var dlg = new DataDisplayDlg("Data", null, new[] { 1, 0x102, 3 }, 3, true, 0x100);
+            string nl = System.Environment.NewLine;
+            Assert.Equal("001h " + nl + "102h 003h " + nl, dlg.m_text);
+            string shown = null, count = null;
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"));
+            DialogResult result = Ui.Answer(() => dlg.ShowDialog(), f =>
+            {
+                shown = Ui.All(f).OfType<MyTextBox>().Single().Text;
+                count = Ui.All(f).OfType<Label>().Single().Text;
+                // The Save button browses for the name (FileTests drives that dialog).
+                Assert.Equal(dlg.m_text.Length, dlg.SaveData(file + ".txt"));
+                Ui.Click(f, "OK");
+            });
+            Assert.Equal(DialogResult.OK, result);
+            Assert.Equal(dlg.m_text, shown);
+            Assert.Equal("(data count = 3)", count);
+            Assert.Equal(file + ".txt", dlg.m_fileName);
+            Assert.Equal(dlg.m_text, System.IO.File.ReadAllText(dlg.m_fileName));
+            System.IO.File.Delete(dlg.m_fileName);
+
+            var bytes = new DataDisplayDlg("Bytes", new byte[] { 1, 255 }, null, 2, false, -1);
+            Assert.Equal("1 255 ", bytes.m_text);
+            Assert.Equal(2, bytes.m_count);
+        }
+
         static TextBox EditBox(Form f)
         {
             return Ui.All(f).OfType<TextBox>().Single(t => t.Multiline);

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 
+// Mono's Windows Forms is not safe to drive from several threads at once.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BelriTia.Tests
 {
     /// <summary>
