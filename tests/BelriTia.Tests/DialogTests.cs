@@ -139,5 +139,39 @@ namespace BelriTia.Tests
             Assert.Equal(nextLineStart, caretAfterCtrlN);
             Assert.True(caretAfterCtrlN >= inserted.Length);
         }
+
+        [Fact]
+        public void TextFileEditDlgViewsEditsSavesAndAsksBeforeDiscarding()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "first\r\nsecond\r\n");
+            var dlg = new TextFileEditDlg("Edit", new FileNamePlus { m_fileName = file });
+            string viewed = null, savePrompt = null;
+            bool ctrlSHandled = false, openAfterNo = false;
+            Ui.Answer(() => dlg.ShowDialog(), f =>
+            {
+                TextBox box = EditBox(f);
+                viewed = box.Lines[0] + "|" + box.Lines[1];
+                Assert.True(box.ReadOnly);
+                Ui.Click(f, "Start Edit");
+                Assert.False(box.ReadOnly);
+                Assert.Equal("End Edit", Ui.Find<Button>(f, "End Edit").Text);
+                ctrlSHandled = Ui.KeyDown(f, Keys.Control | Keys.S);
+                Ui.KeyDown(box, Keys.X);
+                box.Text = "changed";
+                Ui.Answer(() => Ui.Click(f, "End Edit"), prompt => { savePrompt = Ui.Texts(prompt); Ui.Click(prompt, "Yes"); });
+                Assert.True(box.ReadOnly);
+                Ui.Answer(() => Ui.Click(f, "Cancel"), prompt => Ui.Click(prompt, "No"));
+                openAfterNo = f.Visible;
+                Ui.Answer(() => Ui.Click(f, "Cancel"), prompt => Ui.Click(prompt, "Yes"));
+            });
+            Assert.Equal("first|second", viewed);
+            Assert.True(ctrlSHandled);
+            Assert.Contains("Save changes to file", savePrompt);
+            Assert.Equal("changed", System.IO.File.ReadAllText(file));
+            Assert.True(openAfterNo);
+            Assert.False(dlg.m_changed);
+            System.IO.File.Delete(file);
+        }
     }
 }
