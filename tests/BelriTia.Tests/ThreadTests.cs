@@ -64,9 +64,9 @@ namespace BelriTia.Tests
         [Fact]
         public void TimeoutExpiresAfterItsTime()
         {
-            var timeout = new MyTimeout(60);
+            var timeout = new MyTimeout(300);
             Assert.False(timeout.Expired());
-            Thread.Sleep(100);
+            Thread.Sleep(400);
             Assert.True(timeout.Expired());
             timeout.Start(10000);
             Assert.False(timeout.Expired());
