@@ -851,7 +851,7 @@ public class FrameConvert
             return rc;
 
         // 0xfff keeps all 12 bits; 0xffc clears the two lowest bits.
-        ushort mask = maskTo10Bits ? (ushort)0xfff : (ushort)0xffc;
+        ushort mask = maskTo10Bits ? (ushort)0xffc : (ushort)0xfff;
         ushort u, v, y0, y1;
         ushort tmp;
         for (int h = 0; h < H; h++)
@@ -2553,7 +2553,12 @@ public class FrameConvert
                 if (videoFormat == RGB565_16 || videoFormat == BGR565_16 
                     || videoFormat == BGR555_16 || videoFormat == BGR444_16)
                 {
-                    rc = RGB888_24_To_RGB565_16(pixels, W, H, ref fd.pixels);
+                    if (videoFormat == BGR555_16)
+                        rc = RGB888_24_To_RGB555_16(pixels, W, H, ref fd.pixels);
+                    else if (videoFormat == BGR444_16)
+                        rc = RGB888_24_To_RGB444_16(pixels, W, H, ref fd.pixels);
+                    else
+                        rc = RGB888_24_To_RGB565_16(pixels, W, H, ref fd.pixels);
                     if (rc < 0)
                         return rc;
                     fd.bitsPerPixel = 16;
@@ -2774,9 +2779,6 @@ public class FrameConvert
             return ERR.RErr(-1, "DeinterleaveRGB888Frame: error inconsistent deinterleave arguments");
 
         byte[] dst = new byte[pixels.Length];
-        // The new buffer is installed before the parity checks. An early error return therefore
-        // leaves fd holding a zeroed buffer.
-        fd.pixels = dst;
         if (pixDeinterleave)
         {
             if ((X & 1) != 0)
@@ -2817,6 +2819,7 @@ public class FrameConvert
                 Array.Copy(pixels, s1, dst, d1, 3 * X);
             }
         }
+        fd.pixels = dst;
         return 0;
     }
 

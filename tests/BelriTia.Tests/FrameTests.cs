@@ -73,6 +73,23 @@ namespace BelriTia.Tests
             FrameData rgb565 = Uniform(8, 2, 255, 0, 0);
             FrameConvert.RGB888_To_FrameFormat(rgb565, FrameConvert.RGB565_16);
             Assert.Equal(new byte[] { 0x1F, 0x00 }, rgb565.pixels.Take(2));
+            // BGR555 drops green's lowest bit; BGR444 drops each field's lowest bit and adds an offset.
+            foreach (var expect in new[] { new { format = FrameConvert.BGR555_16, b0 = 0x82, b1 = 0x10 },
+                new { format = FrameConvert.BGR444_16, b0 = 0xC3, b1 = 0x18 } })
+            {
+                FrameData bgr = Uniform(8, 2, 0x17, 0x17, 0x17);
+                FrameConvert.RGB888_To_FrameFormat(bgr, expect.format);
+                Assert.Equal(new byte[] { (byte)expect.b0, (byte)expect.b1 }, bgr.pixels.Take(2));
+            }
+
+            // White's 12-bit luma is 0xEA2; YUV422_10_12 keeps only its top 10 bits.
+            foreach (var expect in new[] { new { format = FrameConvert.YUV422_12, y = 0xEA2 },
+                new { format = FrameConvert.YUV422_10_12, y = 0xEA0 } })
+            {
+                FrameData yuv = Uniform(8, 2, 255, 255, 255);
+                FrameConvert.RGB888_To_FrameFormat(yuv, expect.format);
+                Assert.Equal(expect.y, (yuv.pixels[1] >> 4) | (yuv.pixels[2] << 4));
+            }
 
             // RAW formats carry luma: 8-bit samples become the high bytes of RAW10.
             FrameData raw10 = Uniform(8, 2, 235, 235, 235);
@@ -201,8 +218,12 @@ namespace BelriTia.Tests
             Assert.Equal(0, FrameConvert.DeinterleaveRGB888Frame(lines, true, false, true));
             Assert.Equal(new byte[] { 0, 2, 1, 3 }, lines.pixels.Where((p, i) => i % 3 == 0));
 
-            Assert.Equal(-1, FrameConvert.DeinterleaveRGB888Frame(Frame(3, 2, i => 0), true, true, false));
-            Assert.Equal(-1, FrameConvert.DeinterleaveRGB888Frame(Frame(2, 3, i => 0), true, false, true));
+            // A rejected frame keeps its pixels.
+            foreach (FrameData odd in new[] { Frame(3, 2, i => 7), Frame(2, 3, i => 7) })
+            {
+                Assert.Equal(-1, FrameConvert.DeinterleaveRGB888Frame(odd, true, odd.X == 3, odd.Y == 3));
+                Assert.All(odd.pixels, p => Assert.Equal(7, p));
+            }
             Assert.Equal(-1, FrameConvert.DeinterleaveRGB888Frame(Frame(2, 2, i => 0), true, true, true));
             Assert.Equal(-1, FrameConvert.DeinterleaveRGB888Frame(Frame(2, 2, i => 0), true, false, false));
             Assert.Equal(-1, FrameConvert.DeinterleaveRGB888Frame(new FrameData { X = 2, Y = 2, pixels = new byte[11] }, true, true, false));
