@@ -43,7 +43,7 @@ namespace BelriTia
         public static long GetBitFieldRes(long val, int fieldShift, int fieldLen)
         {
             long mask = BuildFieldMask(fieldShift, fieldLen);
-            return (val & mask) >> fieldShift;
+            return (long)((ulong)(val & mask) >> fieldShift);
         }
 
         public static UInt32 GetBitFieldRes(UInt32 val, int fieldShift, int fieldLen)

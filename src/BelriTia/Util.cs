@@ -152,7 +152,7 @@ namespace BelriTia
                 if ( lockTaken )
                     Monitor.Exit( o );
             }
-            return lockTaken;
+            return !lockTaken;
         }
 
         /// <summary>
@@ -356,8 +356,8 @@ namespace BelriTia
                 assembly = Assembly.LoadFile(fileName);
                 assembly.ManifestModule.GetPEKind(out peKind, out machine);
                 int type = 0;
-                // Each test compares for exact equality, so a combination of flags that matches
-                // none of these leaves type 0.
+                // A managed assembly always carries ILOnly, so only ILOnly alone means any CPU;
+                // the platform is otherwise read from the PE32Plus and 32-bit flags.
                 if (peKind == PortableExecutableKinds.ILOnly)
                 {
                     type = 3;
@@ -366,15 +366,15 @@ namespace BelriTia
                 {
                     type = 0;
                 }
-                else if (peKind == PortableExecutableKinds.PE32Plus)
+                else if ((peKind & PortableExecutableKinds.PE32Plus) != 0)
                 {
                     type = 2;
                 }
-                else if (peKind == PortableExecutableKinds.Required32Bit)
+                else if ((peKind & PortableExecutableKinds.Required32Bit) != 0)
                 {
                     type = 1;
                 }
-                else if (peKind == PortableExecutableKinds.Unmanaged32Bit)
+                else if ((peKind & PortableExecutableKinds.Unmanaged32Bit) != 0)
                 {
                     type = 1;
                 }
@@ -1335,14 +1335,13 @@ namespace BelriTia
         /// <returns></returns>
         public static bool Clip<T>( T min, T max, ref T val ) where T : IComparable
         {
-            // This relies on CompareTo returning exactly -1 or 1, as int and double do. For
-            // double, NaN compares below everything, so a NaN is clipped to min.
-            if ( val.CompareTo( min ) == -1 )
+            // For double, NaN compares below everything, so a NaN is clipped to min.
+            if ( val.CompareTo( min ) < 0 )
             {
                 val = min;
                 return true;
             }
-            else if ( val.CompareTo( max ) == 1 )
+            else if ( val.CompareTo( max ) > 0 )
             {
                 val = max;
                 return true;
@@ -1360,10 +1359,9 @@ namespace BelriTia
         /// <returns></returns>
         public static T ClipVal<T>( T min, T max, T val ) where T : IComparable
         {
-            // This uses the same exact -1/1 test as Clip.
-            if ( val.CompareTo( min ) == -1 )
+            if ( val.CompareTo( min ) < 0 )
                 return min;
-            else if ( val.CompareTo( max ) == 1 )
+            else if ( val.CompareTo( max ) > 0 )
                 return max;
             return val;
         }
@@ -1378,11 +1376,10 @@ namespace BelriTia
         /// <returns></returns>
         public static bool InRange<T>( T min, T max, T val ) where T : IComparable
         {
-            // Bounds are inclusive, and the same exact -1/1 test applies. NaN is reported out of
-            // range.
-            if ( val.CompareTo( min ) == -1 )
+            // Bounds are inclusive. NaN is reported out of range.
+            if ( val.CompareTo( min ) < 0 )
                 return false;
-            else if ( val.CompareTo( max ) == 1 )
+            else if ( val.CompareTo( max ) > 0 )
                 return false;
             return true;
         }
@@ -1892,10 +1889,8 @@ namespace BelriTia
             list = new byte[ary.Length];
             for (int i = 0; i < ary.Length; i++)
             {
-                int val = 0;
-                // This overload always parses with default radix 10, and a token that fails yields
-                // 0.
-                if (ParseIntRadix(ary[i], 0, ref val) == false)
+                int val = 0, radix = 0;
+                if (ParseIntRadix(ary[i], 0, defRadix, ref val, ref radix) == false)
                 {
                     ERR.m_errorCode = -305;
                     ERR.m_errorMsg = errBase + "Can't parse value: " + ary[i];
@@ -1945,8 +1940,8 @@ namespace BelriTia
             list = new int[ary.Length];
             for (int i = 0; i < ary.Length; i++)
             {
-                int val = 0;
-                if (ParseIntRadix(ary[i], 0, ref val) == false)
+                int val = 0, radix = 0;
+                if (ParseIntRadix(ary[i], 0, defRadix, ref val, ref radix) == false)
                 {
                     ERR.m_errorCode = -305;
                     ERR.m_errorMsg = errBase + "Can't parse value: " + ary[i];

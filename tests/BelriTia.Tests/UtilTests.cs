@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using Microsoft.Win32;
 using Xunit;
@@ -88,6 +90,10 @@ namespace BelriTia.Tests
             byte[] bytes;
             Assert.Equal(0, Util.ParseByteRadixList("FFh 7", "b: ", out bytes));
             Assert.Equal(new byte[] { 255, 7 }, bytes);
+            Assert.Equal(0, Util.ParseByteRadixList("FF 7F", "b: ", 16, out bytes));
+            Assert.Equal(new byte[] { 255, 127 }, bytes);
+            Assert.Equal(0, Util.ParseIntRadixList("FF 7F", "ctx: ", 16, out list));
+            Assert.Equal(new[] { 255, 127 }, list);
             Assert.Equal(-192, Util.ParseByteRadixList("1 100h", "b: ", out bytes));
             Assert.Equal(-305, Util.ParseByteRadixList("q", "b: ", out bytes));
             Assert.Empty(bytes);
@@ -216,6 +222,7 @@ namespace BelriTia.Tests
             Assert.Equal(0xF00L, FieldOp.BuildFieldMask(8, 4));
             Assert.Equal(0x123456789L, FieldOp.SetBitFieldRes(0x100000009L, 0x2345678L, 4, 28));
             Assert.Equal(0x2345678L, FieldOp.GetBitFieldRes(0x123456789L, 4, 28));
+            Assert.Equal(15L, FieldOp.GetBitFieldRes(unchecked((long)0xF123456789ABCDEF), 60, 4));
             Assert.Equal(0x30L, FieldOp.OrBitFieldRes(0x10L, 0x2L, 4, 4));
             Assert.Equal(0x1L, FieldOp.AndNotBitFieldRes(0x31L, 0x3L, 4, 4));
         }
@@ -248,6 +255,10 @@ namespace BelriTia.Tests
             Assert.Equal(0.0, Util.ClipVal(0.0, 1.0, double.NaN));
             Assert.True(Util.InRange(1, 3, 3));
             Assert.False(Util.InRange(1, 3, 4));
+            // byte and short compare by difference, not by -1/1.
+            Assert.Equal((byte)10, Util.ClipVal<byte>(10, 20, 5));
+            Assert.Equal((short)100, Util.ClipVal<short>(0, 100, 250));
+            Assert.False(Util.InRange<byte>(10, 20, 200));
             int a = 1, b = 2;
             Util.Swap(ref a, ref b, false);
             Assert.Equal(new[] { 1, 2 }, new[] { a, b });
@@ -365,14 +376,14 @@ namespace BelriTia.Tests
             Assert.True(Util.IsIPPortAvailable(port));
 
             object gate = new object();
-            Assert.True(Util.IsLocked(gate));
+            Assert.False(Util.IsLocked(gate));
             using (var held = new ManualResetEvent(false))
             using (var release = new ManualResetEvent(false))
             {
                 var holder = new Thread(() => { lock (gate) { held.Set(); release.WaitOne(); } });
                 holder.Start();
                 held.WaitOne();
-                Assert.False(Util.IsLocked(gate));
+                Assert.True(Util.IsLocked(gate));
                 release.Set();
                 holder.Join();
             }
@@ -380,6 +391,14 @@ namespace BelriTia.Tests
             string library = typeof(Util).Assembly.Location;
             Assert.Equal(3, Util.DLLPlatformType(library));
             Assert.True(Util.IsManagedAssembly(library));
+            // An x86 assembly carries ILOnly and Required32Bit.
+            var x86 = new AssemblyName("x86" + Guid.NewGuid().ToString("N"));
+            AssemblyBuilder builder = AppDomain.CurrentDomain.DefineDynamicAssembly(x86, AssemblyBuilderAccess.Save, Path.GetTempPath());
+            builder.DefineDynamicModule(x86.Name, x86.Name + ".dll");
+            builder.Save(x86.Name + ".dll", PortableExecutableKinds.ILOnly | PortableExecutableKinds.Required32Bit, ImageFileMachine.I386);
+            string x86File = Path.Combine(Path.GetTempPath(), x86.Name + ".dll");
+            Assert.Equal(1, Util.DLLPlatformType(x86File));
+            File.Delete(x86File);
             string text = Path.GetTempFileName();
             File.WriteAllText(text, new string('x', 300));
             Assert.Equal(-104, Util.DLLPlatformType(text));
