@@ -270,6 +270,8 @@ namespace BelriTia
             TextBox.SelectionStart = insertLoc;
             TextBox.SelectionLength = 0;
             TextBox.ScrollToCaret();
+            m_modified = true;
+            m_textModified = true;
         }
         //--------------------------------------------------------------------
         public void Status(string msg)
@@ -518,8 +520,10 @@ namespace BelriTia
         private void ClearButton_Click(System.Object sender, System.EventArgs e)
         {
             Status("");
-            // Does not set the modified flags. SetControls enables this button only in edit mode.
+            // SetControls enables this button only in edit mode.
             TextBox.Text = "";
+            m_modified = true;
+            m_textModified = true;
         }
         //--------------------------------------------------------------------
         public void SaveToFile(bool force, bool verbose)
@@ -595,10 +599,15 @@ namespace BelriTia
                         SaveToFile(true, true);
                     }
                 }
+                // Internal text has no file to save to, so the edits are kept in m_text.
+                if (m_fileNamePlus.m_internalFile)
+                    GetControls();
                 m_edit = false;
             }
             else
             {
+                // Editing starts from the shown text, which for a file on disk is not yet in m_text.
+                GetControls();
                 m_edit = true;
                 TextBox.Focus();
                 // Reset here so only edits made in this session lead to the save question.

@@ -117,6 +117,7 @@ namespace BelriTia.Tests
             var text = new FileNamePlus { m_internalFile = true, m_text = "one" + nl + "two" + nl + "three" };
             var dlg = new TextFileEditDlg("Edit", text);
             int caretAfterCtrlN = -1, nextLineStart = -2;
+            string discardPrompt = null;
             Ui.Answer(() => dlg.ShowDialog(), f =>
             {
                 Ui.Click(f, "Start Edit");
@@ -131,6 +132,9 @@ namespace BelriTia.Tests
                 nextLineStart = box.GetFirstCharIndexFromLine(box.GetLineFromCharIndex(0) + 1);
                 Ui.KeyDown(f, Keys.Control | Keys.N);
                 caretAfterCtrlN = box.SelectionStart;
+                // End Edit keeps the edits, and the template alone counts as a change to discard.
+                Ui.Click(f, "End Edit");
+                Ui.Answer(() => Ui.Click(f, "Cancel"), prompt => { discardPrompt = Ui.Texts(prompt); Ui.Click(prompt, "No"); });
                 Ui.Click(f, "OK");
             });
             Assert.True(dlg.m_changed);
@@ -138,6 +142,7 @@ namespace BelriTia.Tests
             Assert.Equal(inserted + text.m_text, dlg.m_fileNamePlus.m_text);
             Assert.Equal(nextLineStart, caretAfterCtrlN);
             Assert.True(caretAfterCtrlN >= inserted.Length);
+            Assert.Contains("discard", discardPrompt);
         }
 
         [Fact]
@@ -146,7 +151,7 @@ namespace BelriTia.Tests
             string file = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(file, "first\r\nsecond\r\n");
             var dlg = new TextFileEditDlg("Edit", new FileNamePlus { m_fileName = file });
-            string viewed = null, savePrompt = null;
+            string viewed = null, editing = null, savePrompt = null, clearPrompt = null, reverted = null;
             bool ctrlSHandled = false, openAfterNo = false;
             Ui.Answer(() => dlg.ShowDialog(), f =>
             {
@@ -156,19 +161,28 @@ namespace BelriTia.Tests
                 Ui.Click(f, "Start Edit");
                 Assert.False(box.ReadOnly);
                 Assert.Equal("End Edit", Ui.Find<Button>(f, "End Edit").Text);
+                editing = box.Lines[0] + "|" + box.Lines[1];
                 ctrlSHandled = Ui.KeyDown(f, Keys.Control | Keys.S);
                 Ui.KeyDown(box, Keys.X);
-                box.Text = "changed";
+                box.Text = box.Lines[0] + "|changed";
                 Ui.Answer(() => Ui.Click(f, "End Edit"), prompt => { savePrompt = Ui.Texts(prompt); Ui.Click(prompt, "Yes"); });
                 Assert.True(box.ReadOnly);
+                // Clear is a change too: End Edit asks, and No reverts to the file.
+                Ui.Click(f, "Start Edit");
+                Ui.Click(f, "Clear");
+                Ui.Answer(() => Ui.Click(f, "End Edit"), prompt => { clearPrompt = Ui.Texts(prompt); Ui.Click(prompt, "No"); });
+                reverted = box.Lines[0].TrimEnd();
                 Ui.Answer(() => Ui.Click(f, "Cancel"), prompt => Ui.Click(prompt, "No"));
                 openAfterNo = f.Visible;
                 Ui.Answer(() => Ui.Click(f, "Cancel"), prompt => Ui.Click(prompt, "Yes"));
             });
             Assert.Equal("first|second", viewed);
+            Assert.Equal(viewed, editing);
             Assert.True(ctrlSHandled);
             Assert.Contains("Save changes to file", savePrompt);
-            Assert.Equal("changed", System.IO.File.ReadAllText(file));
+            Assert.Equal("first|changed", System.IO.File.ReadAllText(file));
+            Assert.Contains("Save changes to file", clearPrompt);
+            Assert.Equal("first|changed", reverted);
             Assert.True(openAfterNo);
             Assert.False(dlg.m_changed);
             System.IO.File.Delete(file);
