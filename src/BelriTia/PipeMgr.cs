@@ -144,7 +144,7 @@ namespace BelriTia {
 
       public PipeSender() { }
       public PipeSender(string pipeBaseName, bool isServer, int msTimeOut) {
-         string pipeName = pipeBaseName + (isServer ? "Receiver" : "Sender");
+         string pipeName = pipeBaseName + (isServer ? "Sender" : "Receiver");
          ConnectToReceiver(pipeName, msTimeOut);
       }
 
