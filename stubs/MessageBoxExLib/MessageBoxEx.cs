@@ -65,11 +65,11 @@ namespace Utils.MessageBoxExLib {
         form.KeyPreview = true;
         form.KeyDown += (s, e) => { if (e.KeyCode == Keys.Escape) form.Close(); };
 
-        FlowLayoutPanel rows = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, Padding = new Padding(10) };
+        FlowLayoutPanel rows = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true, WrapContents = false, Padding = new Padding(10) };
         FlowLayoutPanel message = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
         message.Controls.Add(new PictureBox { Image = GetIcon().ToBitmap(), Size = new Size(32, 32) });
         message.Controls.Add(new Label { Text = Text, AutoSize = true, MaximumSize = new Size(600, 0) });
-        FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true };
+        FlowLayoutPanel buttons = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
         foreach (MessageBoxExButton b in m_buttons) {
           MessageBoxExButton pressed = b;
           Button btn = new Button { Text = b.Text, BackColor = b.BackColor, ForeColor = b.ForeColor, AutoSize = true };

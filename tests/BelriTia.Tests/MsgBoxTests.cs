@@ -33,7 +33,18 @@ namespace BelriTia.Tests
                 Assert.False(Ui.Answer(() => MsgBox.OKCancel("Proceed?"), box => Ui.Click(box, "Cancel")));
                 Assert.True(Ui.Answer(() => MsgBox.YesNo("Sure?"), box => Ui.Click(box, "Yes")));
                 Assert.False(Ui.Answer(() => MsgBox.YesNo("Sure?"), box => Ui.KeyDown(box, Keys.Escape)));
-                Assert.Equal(1, Ui.Answer(() => MsgBox.YesNoCancel("Save?"), box => Ui.Click(box, "Yes")));
+                // A short text keeps the three buttons on one row inside the box.
+                Rectangle[] places = null;
+                Rectangle inside = Rectangle.Empty;
+                Assert.Equal(1, Ui.Answer(() => MsgBox.YesNoCancel("Save changes?"), box =>
+                {
+                    inside = box.ClientRectangle;
+                    places = Ui.All(box).OfType<Button>().Select(b => box.RectangleToClient(b.RectangleToScreen(b.ClientRectangle))).ToArray();
+                    Ui.Click(box, "Yes");
+                }));
+                Assert.Equal(3, places.Length);
+                Assert.All(places, p => Assert.True(inside.Contains(p), p + " outside " + inside));
+                Assert.All(places, p => Assert.Equal(places[0].Top, p.Top));
                 Assert.Equal(0, Ui.Answer(() => MsgBox.YesNoCancel("Save?"), box => Ui.Click(box, "No")));
                 Assert.Equal(2, Ui.Answer(() => MsgBox.YesNoCancel("Save?"), box => Ui.Click(box, "Cancel")));
                 Assert.Equal(2, Ui.Answer(() => MsgBox.YesNoCancel("Save?"), box => box.Close()));
