@@ -6,7 +6,7 @@ namespace BelriTia
 
     /// <summary>
     /// Runs one function at a time on its own thread; result codes are 0 started, -134 busy, -115
-    /// timed out, -114 aborted.
+    /// timed out, -114 aborted, -1 the function threw.
     /// </summary>
     public class ThreadIF
     {
@@ -34,6 +34,10 @@ namespace BelriTia
                     m_abort = false;
                 }
             }            
+            catch (Exception ex)
+            {
+                m_threadResult = ERR.RErr(-1, ex.Message);
+            }
         }
 
         public bool Wait(int timeout)

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using Xunit;
 
@@ -17,6 +18,9 @@ namespace BelriTia.Tests
             object none = null;
             t.SyncRunFunc((object arg, ref object res) => { res = 1; return 0; }, "none", 5000, null, ref none);
             Assert.Null(none);
+
+            Assert.Equal(-1, t.SyncRunFunc((object arg, ref object res) => { throw new InvalidOperationException("bad"); }, "throws", 5000, null, ref none));
+            Assert.Equal("bad", ERR.m_errorMsg);
         }
 
         [Fact]
