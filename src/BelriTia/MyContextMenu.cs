@@ -231,8 +231,12 @@ namespace BelriTia
                 {
                     if (item.ToString().TrimEnd() == parentNodeName) // parent ItemName node found
                     {
-                        collection.RemoveAt(i);
-                        collection.Insert(i, CreateMenu(new EventHandler(SelectedNameChangedHandler), parentNodeName, childNodeNames));
+                        // A name added again with no children keeps the entry already there.
+                        if (childNodeNames != null)
+                        {
+                            collection.RemoveAt(i);
+                            collection.Insert(i, CreateMenu(new EventHandler(SelectedNameChangedHandler), parentNodeName, childNodeNames));
+                        }
                         return true;
                     }
                     if (item.DropDownItems != null)

@@ -234,7 +234,7 @@ namespace BelriTia.Tests
                 form.Show();
                 // Init is left out: it measures a space from the menu strip's width, which Mono
                 // does not update before the strip is shown.
-                combo.Items.AddRange(new object[] { "Red", "Blue", "Square", "Plain" });
+                combo.Items.AddRange(new object[] { "Red", "Blue", "Square", "Plain", "Plain" });
                 combo.AddLink("Colors", "Red");
                 combo.AddLink("Colors", "Blue");
                 combo.AddLink("Shapes", "Square");
@@ -248,8 +248,9 @@ namespace BelriTia.Tests
                 Assert.Equal(new[] { "Red", "Blue" }, top[0].DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
                 top[0].DropDownItems[1].PerformClick();
                 Assert.Equal(1, combo.SelectedIndex);
+                // "Plain" is listed twice: the menu shows it once, and the last one is selected.
                 top[2].PerformClick();
-                Assert.Equal(3, combo.SelectedIndex);
+                Assert.Equal(4, combo.SelectedIndex);
                 strip.Close();
 
                 combo.DeleteLink("Square");
