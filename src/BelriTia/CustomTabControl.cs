@@ -124,7 +124,7 @@ public class CustomTabControl : TabControl
 
       // Hilite backClr when mouse hovers:
       var cursPt = this.PointToClient(System.Windows.Forms.Control.MousePosition);
-      if (m_pageEnables[i]) {
+      if (i >= m_pageEnables.Length || m_pageEnables[i]) {
         if (GetTabRect(i).Contains(cursPt)) {
           backClr = Clr.TabHiliteBgClr;
         }
@@ -176,7 +176,7 @@ public class CustomTabControl : TabControl
       r2.Offset(0, (int)(crect.Height - e.Graphics.MeasureString(text, this.Font).Height) / 2);
       // backClr is reused as the text colour: gray if disabled, the hover colour under the cursor,
       // else the normal tab text colour.
-      if (m_pageEnables[i] == false) {
+      if (i < m_pageEnables.Length && m_pageEnables[i] == false) {
         backClr = Color.Gray;
       } else if (GetTabRect(i).Contains(cursPt)) {
         backClr = Clr.TabHiliteTextClr;

@@ -185,6 +185,12 @@ namespace BelriTia.Tests
                 Assert.False(tabs.Collapsed);
                 Assert.Equal(150, tabs.Height);
                 Assert.Equal(new[] { true, false }, events);
+
+                // More pages than the 20 enable flags still paint.
+                for (int i = 3; i < 22; i++)
+                    tabs.TabPages.Add("Page" + i);
+                using (var bmp = new Bitmap(tabs.Width, tabs.Height))
+                    tabs.DrawToBitmap(bmp, new Rectangle(0, 0, bmp.Width, bmp.Height));
                 form.Close();
             }
         }
