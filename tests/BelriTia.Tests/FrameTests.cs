@@ -1,5 +1,8 @@
+using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 
 namespace BelriTia.Tests
@@ -309,6 +312,18 @@ namespace BelriTia.Tests
 
             Assert.Equal(-1, info.Init(ref count, "payload", 99, 8, 2, payload, null));
             Assert.Equal(-1, info.Init(ref count, "payload", FrameConvert.DSC_COMPRESSED, 8, 2, payload, null));
+
+            // Init checks a file name for an image sequence only after IsTestPatName (WPF), so the
+            // check is called here directly: a first frame numbered 10 starts a sequence.
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(dir + "img10.bin", "");
+            File.WriteAllText(dir + "img11.bin", "");
+            var seq = new FrameFileInfo { m_dirName = dir, m_fileNameNoExt = "img10", m_fileExt = ".bin" };
+            typeof(FrameFileInfo).GetMethod("CheckMultiFnFormat", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(seq, new object[] { 2 });
+            Assert.True(seq.m_isMultiFn);
+            Assert.Equal(dir + "img11.bin", seq.BuildFrameFn(1, 0));
+            Directory.Delete(dir, true);
         }
     }
 }
