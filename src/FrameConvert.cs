@@ -3019,7 +3019,7 @@ public class FrameConvert
                 return true;
             if (!BelriTia.Util.ParseIntRadix(strs[idx++], ref hw1))
                 return false;
-            hw2 = hw1;
+            hw2 = thk1 = thk2 = hw1;
             if (strs.Length == 2)
                 return true;
             if (!BelriTia.Util.ParseIntRadix(strs[idx++], ref hw2))

@@ -274,6 +274,15 @@ namespace BelriTia.Tests
         }
 
         [Fact]
+        public void GridNameWithOneSizeUsesItBothWays()
+        {
+            // IsTestPatName needs WPF's Color; the grid name parser it calls runs alone.
+            int hw1 = 0, hw2 = 0, thk1 = 0, thk2 = 0;
+            Assert.True(FrameConvert.IsGridTestPatName("GRID_4", ref hw1, ref hw2, ref thk1, ref thk2));
+            Assert.Equal(new[] { 4, 4, 4, 4 }, new[] { hw1, hw2, thk1, thk2 });
+        }
+
+        [Fact]
         public void CtsWordsComeFromTheLeastCommonMultiple()
         {
             Assert.Equal(40, FrameConvert.LCM(10, 8));
