@@ -1419,7 +1419,7 @@ public class FrameConvert
         if (fmt == YUV420_8 || fmt == YUV420S_8 || fmt == YUV420L_8 || fmt == YUV420_10 || fmt == YUV420S_10)
         {
             uvSmp = 4;
-            if (H % 1 != 0)
+            if (H % 2 != 0)
                 return -130;
         }
         
@@ -2075,7 +2075,11 @@ public class FrameConvert
         // the current size.
         if (degRotate > 0 || (resizeX > 0 && resizeY > 0 && (resizeX != frameData.X
             || resizeY != frameData.Y)))
-            ResizeFrame(frameData, resizeX, resizeY, degRotate);
+        {
+            rc = ResizeFrame(frameData, resizeX, resizeY, degRotate);
+            if (rc < 0)
+                return rc;
+        }
 
         if (overlapEnable)
         {
@@ -2118,6 +2122,7 @@ public class FrameConvert
             {
                 bmp32.Save(fileName, System.Drawing.Imaging.ImageFormat.Bmp);
             }
+            m_bitmap.Dispose();
         }
         catch
         {
@@ -2335,8 +2340,13 @@ public class FrameConvert
             // Without a size change the rotation angle is not applied; only the bitmap round trip
             // happens.
             if (srcFd.X != newWidth || srcFd.Y != newHeight)
-                curBmp = (Bitmap) BelriTia.ImageHandling.ResizeImage(curBmp, newWidth, newHeight, degRotate);
-            return LoadBMPIntoFrameData(curBmp, dstFd);
+            {
+                Bitmap origBmp = curBmp;
+                curBmp = (Bitmap) BelriTia.ImageHandling.ResizeImage(origBmp, newWidth, newHeight, degRotate);
+                origBmp.Dispose();
+            }
+            using (curBmp)
+                return LoadBMPIntoFrameData(curBmp, dstFd);
         }
         catch
         {
@@ -2436,7 +2446,7 @@ public class FrameConvert
         else if (format == RGB121212_36)
             return 36;
         else if (format == YUV422_10_12)
-            return 20;
+            return 24;
         else if (format == YUV422_12)
             return 24;
         else if (format == YUV420_8)
@@ -2923,6 +2933,8 @@ public class FrameConvert
                 rc = YUV_To_RGB888_24(pixels, videoFormat, W, H, ref fd.pixels);
             else
                 return -196;
+            if (rc < 0)
+                return rc;
             fd.videoFormat = RGB888_24;
             fd.bitsPerPixel = 24;
             fd.bytesPerLine = 3 * W;
