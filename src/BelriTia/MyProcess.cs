@@ -13,7 +13,7 @@ namespace BelriTia {
       public int StartProcess(string fn, params string[] args) {
          string argsText = "";
          if (args != null) {
-            for (int i = 0; i < args.Length; i++) argsText += args[i] + " ";
+            for (int i = 0; i < args.Length; i++) argsText += "\"" + args[i].Replace("\"", "\\\"") + "\" ";
          }
 
          if (!File.Exists(fn)) return ERR.RErr(-105, "StartProcess: can't find file " + fn);
@@ -30,6 +30,7 @@ namespace BelriTia {
          if (m_process == null) return;
          try {
             if (!m_process.HasExited) m_process.Kill();
+            m_process.Dispose();
             m_process = null;
          } catch { };
       }
@@ -42,7 +43,7 @@ namespace BelriTia {
          if (msTimeout == 0) m_process.WaitForExit();
          else exited = m_process.WaitForExit(msTimeout);
 
-         if (exited) m_process = null;
+         if (exited) { m_process.Dispose(); m_process = null; }
          return exited;
       }
    }
