@@ -343,7 +343,7 @@ namespace BelriTia
         {
             FileStream fs = null;
             BinaryWriter bw = null;
-            if (File.Exists(fn))
+            if (File.Exists(fn) && mode != FileMode.Append)
             {
                 File.Delete(fn);
             }

@@ -18,7 +18,7 @@ namespace BelriTia
                 m_fmt = new BinaryFormatter();
                 if (write)
                 {
-                    m_fs = new FileStream(fn, FileMode.OpenOrCreate, FileAccess.Write);
+                    m_fs = new FileStream(fn, FileMode.Create, FileAccess.Write);
                 }
                 else
                 {
