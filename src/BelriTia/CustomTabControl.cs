@@ -88,6 +88,7 @@ public class CustomTabControl : TabControl
   protected override void OnMouseMove(MouseEventArgs e)
   {
      base.OnMouseMove(e);
+     Invalidate();
   }
 
   protected override void OnSizeChanged(EventArgs e)
@@ -102,14 +103,14 @@ public class CustomTabControl : TabControl
 
   protected override void OnPaint(PaintEventArgs e)
   {
-    // Border pens:
-    Pen whitePen = new Pen(Color.White);
-    Pen grayPen = new Pen(Color.FromArgb(130, 130, 130));
-    Pen darkGrayPen = new Pen(Color.FromArgb(110, 110, 110));
     // With no pages there is nothing to draw.
     if (SelectedTab == null) {
       return;
     }
+    // Border pens:
+    Pen whitePen = new Pen(Color.White);
+    Pen grayPen = new Pen(Color.FromArgb(130, 130, 130));
+    Pen darkGrayPen = new Pen(Color.FromArgb(110, 110, 110));
     // Draw white rectangle around tab area:
     Rectangle r = SelectedTab.Bounds;
     // Frame one pixel outside the selected page.
@@ -186,6 +187,8 @@ public class CustomTabControl : TabControl
       using (SolidBrush s = new SolidBrush(backClr)) {
         e.Graphics.DrawString(text, Font, s, r2, centeredText);
       }
+      centeredText.Dispose();
+      gp.Dispose();
     }
     darkGrayPen.Dispose();
     grayPen.Dispose();
