@@ -54,6 +54,7 @@ internal class CustomProfessionalRenderer : ToolStripProfessionalRenderer
     using (Brush b = new SolidBrush(Color.White)) {
       e.Graphics.FillPath(b, p);
     }
+    p.Dispose();
    }
 
 

@@ -23,6 +23,7 @@ namespace BelriTia
         public string m_fileName = "";
 
         private IContainer components;
+        private Font m_dataFont = new Font("Courier New", 10);
         private MyTextBox DataEntryTextBox;
         private Button OKButton;
         private Button CnclButton;
@@ -105,7 +106,7 @@ namespace BelriTia
             Status("");
             DataEntryTextBox.ReadOnly = true;
             DataEntryTextBox.ForeColor = Color.Black;
-            DataEntryTextBox.Font = new Font("Courier New", 10);
+            DataEntryTextBox.Font = m_dataFont;
             DataEntryTextBox.Text = m_text;
             DataLenLabel.Text = "(data count = " + m_count.ToString() + ")";
             DataEntryTextBox.SelectionLength = 0; // not sure why it and SelectionStart are both needed

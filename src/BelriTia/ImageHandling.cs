@@ -40,7 +40,7 @@ namespace BelriTia {
          Image im = ReadImageFromFile(fn);
          if (im == null) return null;
          if (im is Bitmap) return (Bitmap)im;
-         return new Bitmap(im);
+         using (im) return new Bitmap(im);
       }
 
       public static System.Drawing.Image ReadImageFromFile(string fn) {

@@ -96,6 +96,16 @@ namespace BelriTia
             base.OnLeave(e);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                m_toolTipTimer.Dispose();
+                m_toolTip.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         protected override void OnKeyDown(KeyEventArgs e)
         {
             // Return is consumed and replaced by Tab, which moves focus to the next control. KeyDown

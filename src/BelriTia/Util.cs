@@ -187,9 +187,10 @@ namespace BelriTia
             // In a 32-bit process, this HKLM path is redirected to the 32-bit registry view.
             RegistryKey rk = Registry.LocalMachine.OpenSubKey( "Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall" );
             string[] subKeyNames = rk.GetSubKeyNames();
+            using ( rk )
             for ( int i = 0; i < subKeyNames.Length; i++ )
             {
-                RegistryKey key = rk.OpenSubKey( subKeyNames[i] );
+                using ( RegistryKey key = rk.OpenSubKey( subKeyNames[i] ) )
                 try
                 {
                     // Subkeys without DisplayName or InstallLocation throw here and are skipped.
@@ -272,7 +273,7 @@ namespace BelriTia
         {
             string REGISTRY_ROOT = "SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\";
             List<string> versionList = new List<string>();
-            RegistryKey mainkey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "");
+            using (RegistryKey mainkey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, ""))
             using (RegistryKey key = mainkey.OpenSubKey(REGISTRY_ROOT))
             {
                 foreach (String subkey_name in key.GetSubKeyNames())
@@ -329,8 +330,10 @@ namespace BelriTia
                                     Console.WriteLine("  " + subkey_version + "  " + version);
                                     versionList.Add(version + " " + subkey_version);
                                 }
+                                subkey2.Close();
                             }
                         }
+                        subkey.Close();
                     }
                 }
                 versions = versionList.ToArray();
@@ -1251,7 +1254,7 @@ namespace BelriTia
             int actualTxtBoxWidth = tb.Width - 4;
 
             int txtWidthEst = txt.Length;
-            if (txtWidthEst == 0) { return 0; }
+            if (txtWidthEst == 0) { g.Dispose(); return 0; }
 
             SizeF txtWidth = g.MeasureString(txt.Substring(0, txtWidthEst), tb.Font);
             if(txtWidth.Width != 0)
@@ -1259,7 +1262,10 @@ namespace BelriTia
             // When the whole text fits with room to spare, the scaled guess is returned as is, so
             // the result can exceed txt.Length.
             if (txtWidthEst > txt.Length)
+            {
+                g.Dispose();
                 return txtWidthEst;
+            }
 
             txtWidth = g.MeasureString(txt.Substring(0, txtWidthEst), tb.Font);
             if (txtWidth.Width < actualTxtBoxWidth)
@@ -1284,6 +1290,7 @@ namespace BelriTia
                         break;
                 }
             }
+            g.Dispose();
             return txtWidthEst;
         }
 
