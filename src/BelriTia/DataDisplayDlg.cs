@@ -196,6 +196,8 @@ namespace BelriTia
                 components.Dispose();
             }
             base.Dispose(disposing);
+            if (disposing)
+                m_dataFont.Dispose();
         }
 
         private void InitializeComponent()
