@@ -2905,7 +2905,8 @@ public class FrameConvert
             else if (videoFormat == BGR666_18 )
             {
                 rc = RGB666_18_To_RGB888_24(pixels, W, H, ref fd.pixels);
-                SwapRGB888Components(fd.pixels, W, H, true, ref fd.pixels);
+                if (rc >= 0)
+                    SwapRGB888Components(fd.pixels, W, H, true, ref fd.pixels);
             }
             else if (videoFormat == BGR888_24)
             {
