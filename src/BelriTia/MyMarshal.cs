@@ -215,8 +215,8 @@ namespace BelriTia
         }
         /// <summary>
         /// An array counts a 4-byte element count plus count times the size of its first element,
-        /// so an Int32[] of 5 gives 4 + 5*4 = 24. The first element stands for all of them, which
-        /// holds for fixed-width elements.
+        /// so an Int32[] of 5 gives 4 + 5*4 = 24. The first element stands for all of them only
+        /// for fixed-width elements; string[] and object[] elements are counted one by one.
         /// </summary>
         public static int MarshalLen(object arg)
         {
@@ -231,7 +231,16 @@ namespace BelriTia
                 object elObj = null;
                 if (GetElemInObjectArray(arg, 0, ref elObj) < 0) return 4;
                 int typeLen = MarshalLenNonArrayType(elObj);
-                return 4 + (objCnt * typeLen);
+                byte ordType = OrdType(arg);
+                if (ordType != TYPE_STRING_ARRAY && ordType != TYPE_OBJECT_ARRAY) return 4 + (objCnt * typeLen);
+                // An object[] element also gets room for the tag it may carry.
+                int len = 4;
+                for (int i = 0; i < objCnt; i++)
+                {
+                    GetElemInObjectArray(arg, i, ref elObj);
+                    len += MarshalLen(elObj) + ((ordType == TYPE_OBJECT_ARRAY) ? 1 : 0);
+                }
+                return len;
             }
             else
             {
@@ -240,11 +249,12 @@ namespace BelriTia
         }
 
         /// <summary>
-        /// Value types get their default value; a type without a public parameterless constructor,
-        /// such as string, makes Activator throw, and null is returned instead.
+        /// Value types get their default value and string an empty one; another type without a
+        /// public parameterless constructor makes Activator throw, and null is returned instead.
         /// </summary>
         public static object CreateNonArrayVariable(Type t)
         {
+            if (t == typeof(string)) return "";
             try
             {
                 return Activator.CreateInstance(t);
@@ -608,7 +618,7 @@ namespace BelriTia
                     args[i] = (T)os[i];
                 }
             }
-            return 0;
+            return r;
         }
 
         // Note: Like Marshal(SinkClient/Server) but parses argString instead of data
@@ -1078,13 +1088,14 @@ namespace BelriTia
         }
         /// <summary>
         /// One object[] passed as the only argument is unwrapped and its elements marshalled, so
-        /// MarshalArgs(out d, arr) and MarshalArgs(out d, a, b) both work.
+        /// MarshalArgs(out d, arr) and MarshalArgs(out d, a, b) both work; an object[] followed by
+        /// further arguments is marshalled as one of them.
         /// </summary>
         public static int MarshalArgsWT(out byte[] data, bool prependTypeInfo, params object[] args)
         {
             int r;
             // Are the args passed respresented as a single array or a variable length object list?
-            if ((args.Length > 0) && (OrdType(args[0]) == TYPE_OBJECT_ARRAY))
+            if ((args.Length == 1) && (OrdType(args[0]) == TYPE_OBJECT_ARRAY))
             {
                 args = (object[])args[0];
             }
@@ -1096,8 +1107,8 @@ namespace BelriTia
             }
             if (prependTypeInfo)
             {
-                // Adds one tag byte per top-level argument; tags of nested object[] elements are
-                // not counted.
+                // Adds one tag byte per top-level argument; MarshalLen already counts the tags of
+                // object[] elements.
                 len += args.Length;
             }
             // Marshal the data
