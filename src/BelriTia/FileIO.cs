@@ -35,7 +35,8 @@ namespace BelriTia
         {
             String dir;
             String fn;
-            Random r = new Random();
+            // A seed of its own, so that two calls within one clock tick get different names.
+            Random r = new Random(Guid.NewGuid().GetHashCode());
             dir = Path.GetTempPath();
             fn = dir + "tmp" + r.Next().ToString() + ext;
             if (File.Exists(fn))
@@ -599,11 +600,11 @@ namespace BelriTia
         }
         public static Int32 FileWriteBytes(String fn, Byte[] data, Int32 len)
         {
-            return FileWriteBytes(fn, 0, data, 0, len, FileMode.OpenOrCreate);
+            return FileWriteBytes(fn, 0, data, 0, len, FileMode.Create);
         }
         public static Int32 FileWriteBytes(String fn, Byte[] data)
         {
-            return FileWriteBytes(fn, 0, data, 0, data.Length, FileMode.OpenOrCreate);
+            return FileWriteBytes(fn, 0, data, 0, data.Length, FileMode.Create);
         }
 
         public static Int32 FileWriteBytes(String fn, Byte[] data, Int32 len, FileMode mode)

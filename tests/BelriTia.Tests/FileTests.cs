@@ -26,6 +26,9 @@ namespace BelriTia.Tests
             byte[] data;
             Assert.Equal(6, FileIO.FileReadBytes(fn, out data));
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, data);
+            Assert.Equal(1, FileIO.FileWriteBytes(fn, new byte[] { 7 }));
+            Assert.Equal(new byte[] { 7 }, File.ReadAllBytes(fn));
+            FileIO.FileWriteBytes(fn, new byte[] { 1, 2, 3, 4, 5, 6 });
             Assert.Equal(3, FileIO.FileReadBytes(fn, 2, 3, out data));
             Assert.Equal(new byte[] { 3, 4, 5 }, data);
             Assert.Equal(4, FileIO.FileReadBytes(fn, 2, 0, out data));
@@ -202,6 +205,14 @@ namespace BelriTia.Tests
             Assert.Equal(0, MyMarshal.ParseArrayArgs(data, ref back));
             Assert.Equal(args.Take(6), back.Take(6));
             Assert.Equal(new object[] { 1, "x" }, (object[])back[6]);
+
+            // An object[] of ints followed by more arguments, and later strings longer than the first.
+            Assert.Equal(0, MyMarshal.MarshalArgs(out data, new object[] { 1, 2 }, new[] { "a", "longer" }, 3));
+            back = new object[] { new object[0], new string[0], 0 };
+            Assert.Equal(0, MyMarshal.ParseArrayArgs(data, ref back));
+            Assert.Equal(new object[] { 1, 2 }, back[0]);
+            Assert.Equal(new[] { "a", "longer" }, back[1]);
+            Assert.Equal(3, back[2]);
         }
 
         [Fact]
@@ -250,6 +261,11 @@ namespace BelriTia.Tests
             int[] list = new int[1];
             MyMarshal.ParseValArrayFromString("1 2h 3", 10, ref list);
             Assert.Equal(new[] { 1, 2, 3 }, list);
+            Assert.Equal(-172, MyMarshal.ParseValArrayFromString("4 x", 10, ref list));
+            Assert.Equal(new[] { 1, 2, 3 }, list);
+            object[] words = { new string[0] };
+            Assert.Equal(0, MyMarshal.ParseObjectArrayFromString("a b", false, 10, ref words));
+            Assert.Equal(new[] { "a", "b" }, words[0]);
             object[] parsed = { 0 };
             Assert.Equal(-172, MyMarshal.ParseObjectArrayFromString("4 x 6", false, 10, ref parsed));
             Assert.Equal(new object[] { 4 }, parsed);
