@@ -159,8 +159,8 @@ namespace BelriTia
                             }
                         }
                         // This finds the entry made on the level above by name and turns it into a
-                        // submenu.
-                        m_menu.AddMenuLevel(parentNode, chList2.ToArray());
+                        // submenu; an entry with no children of its own stays a clickable leaf.
+                        m_menu.AddMenuLevel(parentNode, (chList2.Count > 0) ? chList2.ToArray() : null);
                         donelist.Add(parentNode);
                     }
                 }

@@ -263,6 +263,20 @@ namespace BelriTia.Tests
                 typeof(ComboBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(combo, click);
                 Assert.Equal(new[] { "Colors", "Square", "Plain" }, strip.Items.OfType<ToolStripMenuItem>().Select(i => i.Text.TrimEnd()));
                 strip.Close();
+
+                // Three levels: Shapes holds the submenu Round and the leaf Square.
+                combo.DeleteAllLinks();
+                combo.Items.Clear();
+                combo.Items.AddRange(new object[] { "Circle", "Square" });
+                combo.AddLink("Round", "Circle");
+                combo.AddLink("Shapes", "Round");
+                combo.AddLink("Shapes", "Square");
+                typeof(ComboBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(combo, click);
+                var shapes = (ToolStripMenuItem)strip.Items[0];
+                Assert.Equal(new[] { "Round", "Square" }, shapes.DropDownItems.Cast<ToolStripItem>().Select(i => i.Text.TrimEnd()));
+                shapes.DropDownItems[1].PerformClick();
+                Assert.Equal(1, combo.SelectedIndex);
+                strip.Close();
                 form.Close();
             }
         }
