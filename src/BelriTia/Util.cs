@@ -256,8 +256,8 @@ namespace BelriTia
             {
                 s = s + versions[i] + "; ";
             }
-            // The message box blocks until the user dismisses it, before any result is returned.
-            MsgBox.OK(s);
+            // The list goes to the debugger's output, so the check does not wait on a dialog.
+            Debug.WriteLine(s);
             for(int i = 0;i < versions.Length; i++)
             {
                 // A version counts as soon as its string begins with "4".
@@ -521,9 +521,6 @@ namespace BelriTia
         /// <returns></returns>
         public static bool IsProcessRunning( string processName )
         {
-            string fullName = "c:\\Program Files\\PELNOFEN\\PGAppDotNet\\PGApp.exe";
-            if ( File.Exists( fullName ) )
-                Process.Start( fullName );
             Process[] pname = null;
             // The process name is given without its ".exe" extension.
             pname = Process.GetProcessesByName( processName );
