@@ -22,10 +22,10 @@ namespace BelriTia
         public int startPix;			// Start Pixel - 0, 1, or 2
         public int startLine;			// Start Line - 0 or 1
         /// <summary>
-        /// Defaults to 3, the fourth entry in the listed encoding order, so a frame built with the
-        /// parameterless constructor is not left at 0.
+        /// Defaults to BAYER_GBRG, so a frame built with the parameterless constructor is not left
+        /// at 0 (BAYER_GRBG).
         /// </summary>
-        public int bayerType = 3;	    	// Bayer Encoding - RGGB, GRBG, GBRG, BGGR, invalid
+        public int bayerType = FrameConvert.BAYER_GBRG;	// Bayer Encoding - FrameConvert.BAYER_* or MONOCHROME
         public bool interlaced;		// interlaced
         public bool CSICompressEnable;	// true if compressed with fast IR compress
         public int CSICompressBitsPerPixel; // compressed size

@@ -121,7 +121,7 @@ namespace BelriTia {
             m_stereoImY = stereoImY;
             m_payload = payload;
             m_dscConfig = dscConfig;
-            m_dscCompression = videoFormat == 33;
+            m_dscCompression = videoFormat == FrameConvert.DSC_COMPRESSED;
 
             double avgBytesPerPixel = 0;
             if (m_dscCompression) {

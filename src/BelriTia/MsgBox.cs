@@ -11,7 +11,7 @@ namespace BelriTia
     public class MsgBox
     {
         /// <summary>
-        /// These are the values for iconType. 0 is what the shorter overloads pass.
+        /// These are the values for iconType. The shorter overloads pass INFORMATION.
         /// </summary>
         public const int INFORMATION = 0;
         public const int WARNING =  1;
@@ -55,12 +55,12 @@ namespace BelriTia
 
         public static void OK(string msg)
         {
-            OK(msg, "", 0);
+            OK(msg, "", INFORMATION);
         }
 
         public static void OK(string msg, string title)
         {
-            OK(msg, title, 0);
+            OK(msg, title, INFORMATION);
         }
 
         public static void OK(string msg, string title, int iconType)
@@ -92,12 +92,12 @@ namespace BelriTia
 
         public static bool OKCancel(string msg)
         {
-            return OKCancel(msg, "", 0);
+            return OKCancel(msg, "", INFORMATION);
         }
 
         public static bool OKCancel(string msg, string title)
         {
-            return OKCancel(msg, title, 0);
+            return OKCancel(msg, title, INFORMATION);
         }
 
         public static bool OKCancel(string msg, string title, int iconType)
@@ -138,12 +138,12 @@ namespace BelriTia
 
         public static bool YesNo(string msg)
         {
-            return YesNo(msg, "", 0);
+            return YesNo(msg, "", INFORMATION);
         }
 
         public static bool YesNo(string msg, string title)
         {
-            return YesNo(msg, title, 0);
+            return YesNo(msg, title, INFORMATION);
         }
 
         public static bool YesNo(string msg, string title, int iconType)
@@ -181,12 +181,12 @@ namespace BelriTia
 
         public static int YesNoCancel(string msg)
         {
-            return YesNoCancel(msg, "", 0);
+            return YesNoCancel(msg, "", INFORMATION);
         }
 
         public static int YesNoCancel(string msg, string title)
         {
-            return YesNoCancel(msg, title, 0);
+            return YesNoCancel(msg, title, INFORMATION);
         }
 
         /// <summary>

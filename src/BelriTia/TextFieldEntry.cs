@@ -89,7 +89,7 @@ namespace BelriTia
                 }
                 catch
                 {
-                    MsgBox.OK("Can't parse integer value", "Error", 2);
+                    MsgBox.OK("Can't parse integer value", "Error", MsgBox.ERROR);
                 }
             }
             else
