@@ -1327,7 +1327,7 @@ public class FrameConvert
 
         if (uvVertSubSmp)
         {
-            for (int h = 0; h < (int)dstH; h++)
+            for (int h = 0; h < dstH; h++)
             {
                 bool evenHeight = ((h & 1) == 0);
                 // The two source rows that bracket output row h. Row 0 and the last rows are
@@ -1340,7 +1340,7 @@ public class FrameConvert
                     r_h1 = UVHeight - 1;
                     r_h2 = UVHeight - 1;
                 }
-                for (int w = 0; w < (int)dstW; w++)
+                for (int w = 0; w < dstW; w++)
                 {
                     bool evenWidth = ((w & 1) == 0);
                     int r_w1 = (w - 1) / 2;
@@ -1387,9 +1387,9 @@ public class FrameConvert
             // The 4:2:2 path copies a sample on even columns and averages it with the next one on
             // odd columns. The last column repeats the final sample, so each row consumes exactly
             // dstW/2 inputs. For example, dstW=4 gives s0, (s0+s1)/2, s1, s1.
-            for (int h = 0; h < (int)dstH; h++)
+            for (int h = 0; h < dstH; h++)
             {
-                for (int w = 0; w < (int) dstW-1; w++)
+                for (int w = 0; w < dstW-1; w++)
                 {
                     if ((w & 1) == 0)
                         dstUV[dst_p++] = srcUV[src_p];
@@ -1875,7 +1875,7 @@ public class FrameConvert
                 bool redPix = !greenPix && greenInRow;
 
                 // extract next pix
-                uint pix = (uint)(rdBits & bitsMask);
+                uint pix = rdBits & bitsMask;
                 rdBits >>= bitsPerPix;
                 pendingNumBits -= bitsPerPix;
                 // The window is refilled whenever fewer than 24 bits remain, which always covers

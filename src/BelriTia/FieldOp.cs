@@ -66,7 +66,7 @@ namespace BelriTia
         public static UInt32 OrBitFieldRes(UInt32 val, UInt32 fieldVal, int fieldShift, int fieldLen)
         {
             UInt32 mask = (UInt32)BuildFieldMask(fieldShift, fieldLen);
-            return ((UInt32)(val | (fieldVal << fieldShift) & mask));
+            return (val | (fieldVal << fieldShift) & mask);
         }
 
         public static void OrBitField(ref UInt32 val, UInt32 fieldVal, int fieldShift, int fieldLen)
@@ -83,7 +83,7 @@ namespace BelriTia
         public static UInt32 AndNotBitFieldRes(UInt32 val, UInt32 fieldVal, int fieldShift, int fieldLen)
         {
             UInt32 mask = (UInt32)BuildFieldMask(fieldShift, fieldLen);
-            return (UInt32)(val & ~((fieldVal << fieldShift) & mask));
+            return (val & ~((fieldVal << fieldShift) & mask));
         }
 
         public static void AndNotBitField(ref UInt32 val, UInt32 fieldVal, int fieldShift, int fieldLen)

@@ -359,7 +359,7 @@ namespace BelriTia
                 bw = new BinaryWriter(fs);
                 for (Int32 i = 0; i < len; i++)
                 {
-                    bw.Write((Double)data[i + dataOffset]);
+                    bw.Write(data[i + dataOffset]);
                 }
             }
             catch
@@ -483,7 +483,7 @@ namespace BelriTia
             }
             else
             {
-                return (Int32)bytesRead;
+                return bytesRead;
             }
         }
 

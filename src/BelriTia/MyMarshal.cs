@@ -193,7 +193,7 @@ namespace BelriTia
         public static int MarshalLenNonArrayType(object arg)
         {
             if (arg == null) return 0;
-            int i = (int)OrdType(arg);
+            int i = OrdType(arg);
             switch (i)
             {
                 case TYPE_INT64: return 8;
@@ -469,7 +469,7 @@ namespace BelriTia
                         string[] a = (string[])arg;
                         for (int j = 0; j < a.Length; j++)
                         {
-                            writer.Write((string)a[j]);
+                            writer.Write(a[j]);
                         }
                         break;
                     }
@@ -823,7 +823,7 @@ namespace BelriTia
         /// </summary>
         public static int ReadType(ref object arg, bool prependTypeInfo, BinaryReader reader)
         {
-            int i = (int)OrdType(arg);
+            int i = OrdType(arg);
             //
             if (prependTypeInfo)
             {

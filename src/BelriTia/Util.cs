@@ -365,7 +365,7 @@ namespace BelriTia
                 {
                     type = 3;
                 }
-                else if ((int)peKind == 0)
+                else if (peKind == 0)
                 {
                     type = 0;
                 }
@@ -1962,7 +1962,7 @@ namespace BelriTia
                         return ERR.m_errorCode;
                     }
                 }
-                list[i] = (int)val;
+                list[i] = val;
             }
             return 0;
         }
@@ -2542,7 +2542,7 @@ namespace BelriTia
         /// <returns></returns>
         public static bool ParseUIntRadixDontCare(string token, uint defVal, ref uint val, ref uint b, ref uint mask)
         {
-            ulong mask2 = (ulong)mask;
+            ulong mask2 = mask;
             long lv = 0;
             // A failed parse leaves the caller's mask unchanged and sets val to defVal.
             if ( ParseInt64RadixDontCare( token, 0, ref lv, ref b, ref mask2 ) == false )
@@ -2659,7 +2659,7 @@ namespace BelriTia
                     else
                     {
                         st2 = st2 + st[ix].ToString();
-                        mask = ( mask << shift ) | (uint)( b - 1 );
+                        mask = ( mask << shift ) | ( b - 1 );
                     }
                 }
             }
@@ -2669,7 +2669,7 @@ namespace BelriTia
                 // Decimal tokens have no don't-care digits, so the mask is set to this fixed
                 // constant. An x in a decimal token reaches Convert.ToInt64 unchanged and fails
                 // the parse.
-                mask = (ulong)0xFFFFFFFFFFFFFF;
+                mask = 0xFFFFFFFFFFFFFF;
             }
 
             try

@@ -119,7 +119,7 @@ namespace ClrLib
             // Equal-weight average of the three channels, normalised to 0.0 to 1.0 by dividing by
             // 3 * 255 = 765; for example (120, 140, 130) gives 390 / 765, about 0.51. No
             // perceptual weighting is applied, so pure green and pure blue both give about 0.33.
-            return (((double) clr.R) + ((double) clr.G) + ((double) clr.B))/765.0;
+            return (clr.R + clr.G + clr.B)/765.0;
         }
     }
 }
