@@ -39,9 +39,7 @@ internal class CustomProfessionalRenderer : ToolStripProfessionalRenderer
   protected override void OnRenderArrow(ToolStripArrowRenderEventArgs e)
   {
     GraphicsPath p = new GraphicsPath();
-    Rectangle rect;
-    rect = new Rectangle();
-    rect = e.Item.ContentRectangle;
+    Rectangle rect = e.Item.ContentRectangle;
 
     // Right-pointing triangle, tip 7 px in from the right and vertically centred, with a 6 px top
     // and bottom margin. It is always white, and the base arrow is not drawn.
@@ -66,7 +64,6 @@ internal class CustomProfessionalRenderer : ToolStripProfessionalRenderer
   protected override void OnRenderSeparator(ToolStripSeparatorRenderEventArgs e)
   {
       Rectangle rect;
-      rect = new Rectangle();
       int separatorHMargin = 10;
       Color bgClr = Clr.MenuItemBgClr;
 
@@ -86,9 +83,7 @@ internal class CustomProfessionalRenderer : ToolStripProfessionalRenderer
 
   protected override void OnRenderMenuItemBackground(ToolStripItemRenderEventArgs e)
   {
-      Rectangle rect;
-      rect = new Rectangle();
-      rect = e.Item.ContentRectangle;
+      Rectangle rect = e.Item.ContentRectangle;
       // Moves up 1 and grows 2 px at top and bottom, e.g. y 2, height 20 becomes y -1, height 24.
       rect.Offset(0, -1);
       rect.Inflate(0, 2);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -64,7 +63,6 @@ namespace BelriTia
             int start = 0;
             int len;
             int i;
-            List<int> list;
 
             m_text = "";
 

@@ -188,8 +188,7 @@ namespace BelriTia {
          m_isMultiFn = false;
          if (frameCnt > 1) {   // could be an image sequence
             Regex reg = new Regex(@"0*[1-9][0-9]*"); // match a string of digits that is not all zeroes
-            MatchCollection matches = null;
-            matches = new Regex("[0-9]").Matches(m_fileNameNoExt, m_fileNameNoExt.Length - 1);
+            MatchCollection matches = new Regex("[0-9]").Matches(m_fileNameNoExt, m_fileNameNoExt.Length - 1);
             if (matches.Count <= 0) return 0;                               // doesn't end in a digit
             matches = reg.Matches(m_fileNameNoExt);
             if (matches.Count <= 0) return 0;

@@ -185,8 +185,6 @@ namespace BelriTia
 
         public void Show(Control control, int x, int y)
         {
-            int width = m_menuStrip.Width;
-            int height = m_menuStrip.Height;
             m_menuStrip.Show(control, x, y);
         }
 

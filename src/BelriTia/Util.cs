@@ -521,9 +521,8 @@ namespace BelriTia
         /// <returns></returns>
         public static bool IsProcessRunning( string processName )
         {
-            Process[] pname = null;
             // The process name is given without its ".exe" extension.
-            pname = Process.GetProcessesByName( processName );
+            Process[] pname = Process.GetProcessesByName( processName );
             if ( pname.Length == 0 )
                 return false;
             else
@@ -1851,7 +1850,6 @@ namespace BelriTia
             StackTrace	st = new StackTrace( true );
             // Frame 0 is this method, so frame 1 is its caller.
             StackFrame	sf = st.GetFrames()[1];
-            ParameterInfo[] pi = sf.GetMethod().GetParameters();
             string	n = sf.GetMethod().Name;
             string	m = sf.GetMethod().DeclaringType.Name;
             string	fname;
