@@ -98,7 +98,7 @@ namespace BelriTia
 
         /*
          * Going through a list of specified child and parent node relationships
-         * in m_lilnks and define the linear items list.
+         * in m_links and define the linear items list.
          * then, the linear items list is set to combo box.
          */
         public void BuildMenu()
